@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+
+namespace BackEnd
+{
+    public class Frame
+    {
+        private FrameState _state;
+        public FrameFormat _fformat;
+        public UInt64 _address_dst;
+        public UInt64 _address_src;
+        private int _frame_i;
+        public byte _msg_id_counter;
+        public byte _msg_cat;
+        public byte _msg_subcat;
+        public byte _msg_dir;
+        public UInt16 _data_len;
+        public byte[] _data_buf;
+        public UInt16 _crc;
+        private UInt16 _crc_calc;
+        private bool ProcessBusy = false;
+        private bool _crc_enabled = true;
+
+        public Frame()
+        {
+        }
+
+        public Frame(bool dflt)
+        {
+            if (dflt)
+            {
+                _fformat = FrameFormat.STANDARD;
+                _msg_id_counter = 15;
+                _msg_cat = 0;
+                _msg_subcat = 0;
+                _msg_dir = 0;
+            }
+        }
+        public UInt16 PropCrcByte(byte data, UInt16 init)
+        {
+            UInt16 c = init;
+
+            c ^= (UInt16)(((UInt16)data) << 8);
+            for (int i = 0; i < 8; i++)
+            {
+                if ((c & 0x8000) > 0)
+                {
+                    c = (UInt16)(((UInt16)(c << 1)) ^ 0x1021);
+                }
+                else
+                {
+                    c = (UInt16)(c << 1);
+                }
+            }
+            return c;
+        }
+
+        public byte[] BuildMsg(FrameFormat fformat, UInt64 address_dst, UInt64 address_src, byte dev_typ, byte msg_id_counter, byte msg_cat, byte msg_subcat, byte msg_dir, byte[] data, bool crc_enabled)
+        {
+            int bytes_initial = 0;
+            UInt16 i;
+            byte j;
+            byte k;
+            byte len;
+            int msg_n = 0;
+            byte HI;
+            byte LO;
+
+            if (fformat == FrameFormat.STANDARD)
+            {
+                bytes_initial = 11 + data.Length;
+            }
+            else if ((fformat == FrameFormat.EXTENDED) | (fformat == FrameFormat.EXTENDED_UI))
+            {
+                bytes_initial = 27 + data.Length;
+            }
+            else
+            {
+                bytes_initial = 0;
+            }
+
+            if ((bytes_initial == 0) | (bytes_initial > 100))
+            {
+                return new byte[0];
+            }
+
+            byte[] msg = new byte[bytes_initial];
+
+
+            msg[msg_n++] = 32;
+            msg[msg_n++] = 60;
+            msg[msg_n++] = (byte)fformat;
+            if (fformat != FrameFormat.STANDARD)
+            {
+                for (k = 0; k < 8; k++)
+                {
+                    j = (byte)((address_dst >> ((7 - k) * 8)) & 255);
+                    msg[msg_n++] = j;
+                }
+                for (k = 0; k < 8; k++)
+                {
+                    j = (byte)((address_src >> ((7 - k) * 8)) & 255);
+                    msg[msg_n++] = j;
+                }
+            }
+            msg[msg_n++] = msg_id_counter;
+            msg[msg_n++] = msg_cat;
+            msg[msg_n++] = msg_subcat;
+            msg[msg_n++] = msg_dir;
+            len = (byte)data.Length;
+            LO = (byte)(len & 0xFF);
+            HI = (byte)((len >> 8) & 0xFF);
+            msg[msg_n++] = LO;
+            msg[msg_n++] = HI;
+            data.CopyTo(msg, msg_n);
+            msg_n += len;
+
+            i = 0xFFFF;
+            for (int m = 0; m < msg_n; m++)
+            {
+                i = PropCrcByte(msg[m], i);
+            }
+            HI = (byte)((i >> 8) & 0xFF);
+            LO = (byte)((i >> 0) & 0xFF);
+
+            msg[msg_n++] = LO;
+            msg[msg_n++] = HI;
+
+            return msg;
+        }
+
+        public FrameResult Process(byte b)
+        {
+            FrameResult frame_result = FrameResult.NONE;
+            DateTime dt_now = DateTime.Now;
+
+            if (_state == FrameState.INIT)
+            {
+                dt_now = DateTime.Now;
+                _fformat = FrameFormat.NONE;
+                _address_dst = 0;
+                _address_src = 0;
+                _frame_i = 0;
+                _msg_id_counter = 0;
+                _msg_cat = 0;
+                _msg_subcat = 0;
+                _msg_dir = 0;
+                _data_len = 0;
+                _data_buf = new byte[1024];
+                _crc = 0;
+                _crc_calc = 0xFFFF;
+
+                frame_result = FrameResult.NONE;
+                _state = FrameState.SOF0;
+            }
+
+            if (_state == FrameState.SOF0)
+            {
+                if (b == 32)
+                {
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.SOF1;
+                }
+                else
+                {
+                    // Unrecognised character
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.INIT;
+                }
+            }
+            else if (_state == FrameState.SOF1)
+            {
+                if (b == 60)
+                {
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.FFORMAT;
+                }
+                else
+                {
+                    // Unrecognised character
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.INIT;
+                }
+            }
+            else if (_state == FrameState.FFORMAT)
+            {
+                if (b == 97)
+                {
+                    _fformat = FrameFormat.STANDARD;
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.MSG_ID;
+                }
+                else if (b == 88)
+                {
+                    _fformat = FrameFormat.EXTENDED;
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.ADDR_DST;
+                }
+                else if (b == 90)
+                {                    
+                    _fformat = FrameFormat.EXTENDED_UI;
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.ADDR_DST;
+                }
+                else
+                {
+                    // Unrecognised character
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.INIT;
+                }
+            }
+            else if (_state == FrameState.ADDR_DST)
+            {
+                UInt64 v = 0;
+
+                if (_frame_i <= 7)
+                {
+                    v = ((UInt64)b) << ((7 - _frame_i) * 8);
+                    _frame_i++;
+                    _address_dst |= v;
+
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                }
+
+                if (_frame_i > 7)
+                {
+                    _frame_i = 0;
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.ADDR_SRC;
+                }
+            }
+            else if (_state == FrameState.ADDR_SRC)
+            {
+                UInt64 v = 0;
+
+                if (_frame_i <= 7)
+                {
+                    v = ((UInt64)b) << ((7 - _frame_i) * 8);
+                    _frame_i++;
+                    _address_src |= v;
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                }
+                if (_frame_i > 7)
+                {
+                    _frame_i = 0;
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.MSG_ID;
+                }
+            }
+            else if (_state == FrameState.MSG_ID)
+            {
+                _msg_id_counter = (byte)(b);
+                _crc_calc = PropCrcByte(b, _crc_calc);
+                frame_result = FrameResult.NONE;
+                _state = FrameState.MSG_CAT;
+            }
+            else if (_state == FrameState.MSG_CAT)
+            {
+                _msg_cat = (byte)(b);
+                if (_msg_cat != 0)
+                {
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.MSG_SUBCAT;
+                }
+                else
+                {
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.INIT;
+                }
+            }
+            else if (_state == FrameState.MSG_SUBCAT)
+            {
+                _msg_subcat = (byte)(b);
+                if (_msg_subcat != 0)
+                {
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.MSG_DIR;
+                }
+                else
+                {
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.INIT;
+                }
+            }
+            else if (_state == FrameState.MSG_DIR)
+            {
+                _msg_dir = (byte)(b);
+                if (_msg_dir != 0)
+                {
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.MSG_LEN_1;
+                }
+                else
+                {
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.INIT;
+                }
+            }
+            else if (_state == FrameState.MSG_LEN_1)
+            {
+                _data_len = (byte)(b & 255);
+                _crc_calc = PropCrcByte(b, _crc_calc);
+                frame_result = FrameResult.NONE;
+                _state = FrameState.MSG_LEN_2;
+            }
+            else if (_state == FrameState.MSG_LEN_2)
+            {
+                _data_len |= (UInt16)((b & 255) << 8);
+                if (_data_len <= _data_buf.Length)
+                {
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.DATA;
+                }
+                else
+                {
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.INIT;
+                }
+            }
+            else if (_state == FrameState.DATA)
+            {
+                if (_frame_i < _data_len)
+                {
+                    _data_buf[_frame_i] = (byte)(b);
+                    _frame_i++;
+                    _crc_calc = PropCrcByte(b, _crc_calc);
+                }
+                if (_frame_i >= _data_len)
+                {
+                    _frame_i = 0;
+                    frame_result = FrameResult.NONE;
+                    _state = FrameState.CRC;
+                }
+            }
+            else if (_state == FrameState.CRC)
+            {
+                UInt16 v = 0;
+
+                if (_frame_i <= 1)
+                {
+                    v = (byte)(b);
+                    v <<= (_frame_i * 8);
+                    _frame_i++;
+                    _crc |= v;
+                }
+
+                if (_frame_i > 1)
+                {
+                    if ((_crc_calc == _crc) || !_crc_enabled)
+                    {
+                        frame_result = FrameResult.DONE;
+                    }
+                    else
+                    {
+                        frame_result = FrameResult.NONE;
+                    }
+                    _state = FrameState.INIT;
+                }
+            }
+            return frame_result;
+        }
+    }
+}
