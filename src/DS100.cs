@@ -176,10 +176,7 @@ namespace BackEnd
             outputreport_data[0] = 0x0A;
             outputreport_data[1] = 0x01;
             outputreport_data[2] = length;
-            SendReceive(outputreport_data);
-            // The reply from SendReceive is discarded, so the result is always an all-zero 36-byte
-            // array. ConfigI2C and I2CRead return the same way.
-            return inputreport_data;
+            return SendReceive(outputreport_data);
         }
         public byte[] CommsWrite(byte[] data)
         {
@@ -235,8 +232,7 @@ namespace BackEnd
             outputreport_data[2] = addr;
             // The count is cast to a byte, so it wraps above 255.
             outputreport_data[3] = (byte)amountofbytestoread;
-            SendReceive(outputreport_data);
-            return inputreport_data;
+            return SendReceive(outputreport_data);
         }
         public byte[] StopBitControl(CT210_constants.STOPBIT_CONTROL stopBit)
         {

@@ -417,13 +417,18 @@ namespace BackEnd
         public int PACKET_ID { get; set; }
     }
 
-    public class ComPort
+    public class ComPort : IComparable<ComPort>
     {
         public string name;
         public string vid;
         public string pid;
         public string description;
         public string dev_name;
+
+        public int CompareTo(ComPort other)
+        {
+            return string.CompareOrdinal(name, other?.name);
+        }
     }
 
     public static class Exclusions

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using DS200_API;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
@@ -15,9 +14,8 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using CommonModule;
 using static BackEnd.Exclusions;
+using static BackEnd.BackEnd;
 using System.Windows.Controls;
-using static CommonModule.ImageCaptureClass;
-using static CommonModule.ScopeCaptureClass;
 using System.Resources;
 using Action = System.Action;
 using Microsoft.Win32;
@@ -254,7 +252,9 @@ namespace BackEnd
                                 // AMOUNT of 8 it needs 14 buffered bytes before it is queued.
                                 if (this.CurrentBuffer.Count >= (6 + AMOUNT))
                                 {
-                                    this.message_reply_queue_rpi.Enqueue(new RPi_Message() { PACKET_ID = CurrentBuffer[2], COMMAND_ID = CurrentBuffer[3], DATA = CurrentBuffer.Skip(6).Take(AMOUNT).ToArray() });
+                                    RPi_Message reply = new RPi_Message() { PACKET_ID = CurrentBuffer[2], COMMAND_ID = CurrentBuffer[3], DATA = CurrentBuffer.Skip(6).Take(AMOUNT).ToArray() };
+                                    this.message_reply_queue_rpi.Enqueue(reply);
+                                    this.DataReceivedDict_Pi[reply.PACKET_ID] = reply;
                                     full_message = true;
                                     this.CurrentBuffer.RemoveRange(0, AMOUNT + 6);
                                 }
@@ -494,6 +494,7 @@ namespace BackEnd
                                     {
 
                                         this.message_reply_queue_ds200.Enqueue(rec_DS200_Message);
+                                        this.DataReceivedDict[rec_DS200_Message._identifier] = rec_DS200_Message;
                                     }
                                 }
                             }
@@ -683,7 +684,7 @@ namespace BackEnd
                             }
                         }
                         // comList is never cleared, so repeat scans add duplicate entries; Sort
-                        // needs ComPort to be comparable.
+                        // orders the ports by name.
                         comList.Sort();
                         IsBusyScanningSerial = false;
                     }

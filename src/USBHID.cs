@@ -11,6 +11,7 @@ using CommonModule;
 using static CommonModule.StopGUIClass;
 using static CommonModule.MessageClass;
 using System.Windows.Media;
+using static BackEnd.BackEnd;
 
 namespace BackEnd
 {
@@ -183,8 +184,8 @@ namespace BackEnd
             var watch1 = new Stopwatch();
             watch1.Start();
 
-            // On a reply with the wrong ID, or after 2000 ms, busy is left true, so later calls
-            // wait out their 5000 ms limit.
+            // On a reply with the wrong ID, or after 2000 ms, the wait ends and busy is cleared
+            // below.
             while (busy)
             {
                 if (receive_queue.Count > 0)
@@ -205,6 +206,7 @@ namespace BackEnd
                 }
             }
 
+            busy = false;
             // A one-byte array is the failure marker; callers must check the length before reading
             // reply fields.
             return new byte[1];
