@@ -36,7 +36,7 @@ namespace ListTools
             {
                 return Connect(args[0]);
             }
-            catch (Exception e) when (e is FileNotFoundException || e is BadImageFormatException)
+            catch (FileNotFoundException e)
             {
                 // Mono has no WPF: connecting reaches methods that name its types.
                 Console.WriteLine("Cannot connect here: " + e.Message);

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using BackEnd;
 using Microsoft.Win32;
 using Xunit;
 
