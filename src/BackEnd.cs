@@ -39,12 +39,12 @@ namespace BackEnd {
             int vID = int.Parse("2150", System.Globalization.NumberStyles.HexNumber);
 
             var allDevices = DeviceList.Local.GetHidDevices(vendorID: vID);
+            // Each call lists the devices attached now, in place of those an earlier call found.
+            Instance.ListOfDevices.Clear();
             foreach(HidDevice i in allDevices) {
                 // Product IDs are compared as four uppercase, zero-padded hex digits, so
                 // SerialComms.PID entries must use that form; for example, 0x1A becomes "001A".
                 if (SerialComms.PID.ToList().Contains(i.ProductID.ToString("X4"))) {
-                    // The list is never cleared here, so each call appends matches to those
-                    // already held.
                     Instance.ListOfDevices.Add(i);
                 }
             }

@@ -109,15 +109,14 @@ namespace BackEnd
             int count = 100;
             
             // Wait for IO to go low to signify end of custom bootstarp writing
-            while (!IOLow() & count > 0)
+            while (count > 0 && !IOLow())
             {
                 count--;
 
                 Thread.Sleep(1); // Wait 1 ms
             }
 
-            // The count only reaches zero when every poll failed. If IO goes low on the last try,
-            // count is already zero, so success there is still reported as a timeout.
+            // The count only reaches zero when every poll failed.
             if (count == 0)
             {
                 return false;

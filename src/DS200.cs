@@ -204,13 +204,20 @@ namespace BackEnd
         }
         public byte[] GetReply(int current_identifier)
         {
-            // Busy-waits with no timeout until the identifier shows up, then removes the entry so
-            // it is used only once.
+            // Busy-waits until the identifier shows up, then removes the entry so it is used only
+            // once. After 2 s it gives up and, as I2CRead does, returns only the 4-byte prefix
+            // with bits 1 to 3 of byte 1 set.
+            Stopwatch sw = new Stopwatch();
+            sw.Start();
             while (true)
             {
                 if (DataReceivedDict.ContainsKey(current_identifier))
                 {
                     break;
+                }
+                if (sw.ElapsedMilliseconds > 2000) //2s timeout
+                {
+                    return new byte[] { 0, 0b1110, 0, 0 };
                 }
             }
             byte[] bytesToReceive = new byte[4];

@@ -43,13 +43,13 @@ public class DS200_BuildInfo
 
     public static void Deserialize(List<int> data)
     {
-        // This is a hack to ensure the aray is trimed to int msg_length byte in length
-        byte[] trimmed_data = DS200_build_info_message(data.Select(i => (byte)i).ToArray(), BUILD_INFO_BUFFER_LEN);
-
         if (data.Count < BUILD_INFO_BUFFER_LEN)
         {
             throw new ArgumentException("Data list is not long enough to deserialize DS200_BuildInfo");
         }
+
+        // This is a hack to ensure the aray is trimed to int msg_length byte in length
+        byte[] trimmed_data = DS200_build_info_message(data.Select(i => (byte)i).ToArray(), BUILD_INFO_BUFFER_LEN);
 
         // Each field is zero-padded, so its text stops at the first zero byte, and a field with
         // none keeps its full width. Convert.ToByte throws on values outside 0 to 255.
@@ -57,9 +57,8 @@ public class DS200_BuildInfo
         string commitHash = System.Text.Encoding.UTF8.GetString(data.GetRange(GIT_TAG_LEN, COMMIT_HASH_LEN).Select(Convert.ToByte).ToArray()).Split('\0')[0];
         string buildDateTime = System.Text.Encoding.UTF8.GetString(data.GetRange(GIT_TAG_LEN + COMMIT_HASH_LEN, BUILD_DATE_LEN).Select(Convert.ToByte).ToArray()).Split('\0')[0];
         string buildName = System.Text.Encoding.UTF8.GetString(data.GetRange(GIT_TAG_LEN + COMMIT_HASH_LEN + BUILD_DATE_LEN, BUILD_NAME_LEN).Select(Convert.ToByte).ToArray()).Split('\0')[0];
-        // The count is read as one character, not as a number, and a zero byte yields an empty
-        // string.
-        string commitsAhead = System.Text.Encoding.UTF8.GetString(new byte[] { (byte)data[52] }).Split('\0')[0];
+        // The count is one byte, written out as a decimal number.
+        string commitsAhead = data[52].ToString();
         // Replaces any build info already held by device 1.
         BackEnd.DeviceDictionary.GetDevDict(1).ds200.buildInfo = new DS200_BuildInfo(gittag, commitHash, buildDateTime, buildName, commitsAhead);
     }

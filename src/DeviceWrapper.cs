@@ -159,7 +159,7 @@ namespace BackEnd
             if (TypeOfTool == "CT210")
                 return ct210.WaitForRDY(enabled);
             else if (TypeOfTool == "DS100")
-                return ds100.PowerOn();
+                return new byte[1];
 
             return new byte[1];
         }
@@ -625,7 +625,7 @@ namespace BackEnd
             {
                 return null;
             }
-            else if (TypeOfTool.Contains("Raspberry"))
+            else if (TypeOfTool.ToLower().Contains("raspberry"))
             {
                 switch (PlatformSupport)
                 {
@@ -674,7 +674,7 @@ namespace BackEnd
             {
                 return null;
             }
-            else if (TypeOfTool.Contains("Raspberry"))
+            else if (TypeOfTool.ToLower().Contains("raspberry"))
             {
                 switch (PlatformSupport)
                 {
@@ -1326,23 +1326,24 @@ namespace BackEnd
                 }
                 #endregion
 
-                // This runs only when CTSettings exists, but it reads the Keyboard node without
-                // its own check. A document with CTSettings and no /IC/Modules/Keyboard throws
-                // here.
-                var deviceCountSpecificNodes = keyboardSetup.SelectSingleNode("Devices");
+                // A document with no /IC/Modules/Keyboard/Devices node loads no addresses.
+                var deviceCountSpecificNodes = keyboardSetup?.SelectSingleNode("Devices");
                 int i = 0;
 
                 // The index i counts child nodes, so device slot numbers follow their order in the
                 // XML. Any child node without a DeviceAddress attribute throws.
-                foreach (XmlNode node in deviceCountSpecificNodes.ChildNodes)
+                if (deviceCountSpecificNodes != null)
                 {
-                    // Keys already present are kept and never overwritten, so calling setup again
-                    // after the XML has changed leaves the earlier addresses in place. Hex text
-                    // such as "44" is stored as 0x44.
-                    if (raspberryPiPicoW.DeviceI2CAddresses.ContainsKey(i) == false)
-                        raspberryPiPicoW.DeviceI2CAddresses.Add(i, (byte)Convert.ToInt32(node.Attributes["DeviceAddress"].Value, 16));
-                    i++;
-                }              
+                    foreach (XmlNode node in deviceCountSpecificNodes.ChildNodes)
+                    {
+                        // Keys already present are kept and never overwritten, so calling setup
+                        // again after the XML has changed leaves the earlier addresses in place.
+                        // Hex text such as "44" is stored as 0x44.
+                        if (raspberryPiPicoW.DeviceI2CAddresses.ContainsKey(i) == false)
+                            raspberryPiPicoW.DeviceI2CAddresses.Add(i, (byte)Convert.ToInt32(node.Attributes["DeviceAddress"].Value, 16));
+                        i++;
+                    }
+                }
             }
 
             // Any stream still running on the Pico is stopped, with a 50 ms pause, before
@@ -1350,10 +1351,11 @@ namespace BackEnd
             raspberryPiPicoW.StopStreaming();
             System.Threading.Thread.Sleep(50);
 
-            // If PlatformSupport is none of 0, 1 or 2, no SetupDevice call is made.
+            // If PlatformSupport is none of 0, 1 or 2, no SetupDevice call is made, and neither is
+            // one for 0 or 1 when the document has no CTSettings to give the keyboard size.
             switch (PlatformSupport)
             {
-                case 0:
+                case 0 when keyboardAddressesSetup != null:
                     // The 7220a and 7320a platforms need a keyboard matrix size. int.Parse throws
                     // if either attribute is missing or not a number. Columns are passed before
                     // rows.
@@ -1361,7 +1363,7 @@ namespace BackEnd
                     int cols1 = int.Parse(keyboardAddressesSetup.Attributes["KeyboardSetupColumns"]?.Value);
                     raspberryPiPicoW.SetupDevice(PlatformSupport, cols1, rows1);
                     return;
-                case 1:
+                case 1 when keyboardAddressesSetup != null:
                     int rows2 = int.Parse(keyboardAddressesSetup.Attributes["KeyboardSetupRows"]?.Value);
                     int cols2 = int.Parse(keyboardAddressesSetup.Attributes["KeyboardSetupColumns"]?.Value);
                     raspberryPiPicoW.SetupDevice(PlatformSupport, cols2, rows2);

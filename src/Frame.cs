@@ -318,7 +318,8 @@ namespace BackEnd
                 {
                     _crc_calc = PropCrcByte(b, _crc_calc);
                     frame_result = FrameResult.NONE;
-                    _state = FrameState.DATA;
+                    // With no payload the next byte is already the first CRC byte.
+                    _state = _data_len == 0 ? FrameState.CRC : FrameState.DATA;
                 }
                 else
                 {

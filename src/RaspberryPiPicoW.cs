@@ -311,10 +311,17 @@ namespace BackEnd
             SerialComms.AmountOfReadBytesRequested.Enqueue(num_bytes);
 
             Send(senddata);
-            // This busy-waits with no timeout until a reply keyed by this packet ID appears. If no
-            // reply arrives, the calling thread never returns.
+            // Waits until a reply keyed by this packet ID appears. If none arrives within 2 s, it
+            // returns { 0, 14 }, as iqs9320_i2c_read_single does.
+            Stopwatch delaytimer = new Stopwatch();
+            delaytimer.Start();
             while (!DataReceivedDict_Pi.ContainsKey(this_packet_id))
             {
+                System.Threading.Thread.Sleep(1); // no need to hog the cpu
+                if (delaytimer.ElapsedMilliseconds > 2000)
+                {
+                    return new byte[] { 0, 14 }; // I2C_NOACK
+                }
             }
             var ret = DataReceivedDict_Pi[this_packet_id].DATA;
             // The entry is removed after reading so the dictionary does not keep growing with old
@@ -365,8 +372,15 @@ namespace BackEnd
             SerialComms.AmountOfReadBytesRequested.Enqueue(num_bytes);
 
             Send(senddata);
+            Stopwatch delaytimer = new Stopwatch();
+            delaytimer.Start();
             while (!DataReceivedDict_Pi.ContainsKey(this_packet_id))
             {
+                System.Threading.Thread.Sleep(1); // no need to hog the cpu
+                if (delaytimer.ElapsedMilliseconds > 2000)
+                {
+                    return new byte[] { 0, 14 }; // I2C_NOACK
+                }
             }
             var ret = DataReceivedDict_Pi[this_packet_id].DATA;
             DataReceivedDict_Pi.Remove(this_packet_id);

@@ -39,8 +39,8 @@ namespace BackEnd
         public int StreamingOffID { get; set; }
         /// <summary>
         /// VID and PID are parallel arrays: index i names one known device, so both must be edited
-        /// together. Indexes 0 and 4 are DS200 and DS200B, 1 to 3 Pico variants; index 5 is listed
-        /// but sets no DeviceName.
+        /// together. Indexes 0 and 4 are DS200 and DS200B, 1 to 3 Pico variants; index 5 shares
+        /// the DS200 VID, so it is named and parsed as a DS200.
         /// </summary>
         public static string[] VID = { "2150", "239A", "2E8A", "2E8A", "2150", "2150" };
         public static string[] PID = new string[] { "010B", "CAFE", "000A", "F00A", "010C", "0107" };
@@ -179,12 +179,12 @@ namespace BackEnd
                 try
                 {
                     Port.Open();
+                    IsPortOpen = true;
                 }
                 catch
                 {
                     IsDeviceBusy = true;
                 }
-                IsPortOpen = true;
             }
             else
             {
@@ -198,13 +198,15 @@ namespace BackEnd
         /// </summary>
         public void HandleRPIData()
         {
-            // Each chunk is parsed once only; a chunk holding several frames leaves the rest in
-            // CurrentBuffer until the next chunk comes.
+            // Each chunk is parsed until a pass takes nothing more from CurrentBuffer, so a chunk
+            // holding several frames is handled whole and an incomplete frame waits for more.
             foreach (var item in this.rpiqueue.GetConsumingEnumerable())
             {
                 this.CurrentBuffer.AddRange(item.ToList());
-                if (this.CurrentBuffer.Count > 0)
+                int parsedCount = -1;
+                while (this.CurrentBuffer.Count > 0 && this.CurrentBuffer.Count != parsedCount)
                 {
+                    parsedCount = this.CurrentBuffer.Count;
                     if (RPiStreamingOn)
                     {
                         // While streaming, a 6-byte header with command 1 is the stop marker and
@@ -299,6 +301,12 @@ namespace BackEnd
                                     full_message = true;
                                 }
                             }
+                        }
+                        else if (this.CurrentBuffer.Count >= 6)
+                        {
+                            // Not a header: the byte is dropped so the next pass looks for one
+                            // further on.
+                            this.CurrentBuffer.RemoveAt(0);
                         }
                     }
                 }
@@ -422,8 +430,9 @@ namespace BackEnd
                 byte[] recData = new byte[bytesToRead];
                 try
                 {
-                    // If the read fails, the chunk is dropped and nothing is queued or logged.
-                    _serialPort.Read(recData, 0, bytesToRead);
+                    // If the read fails, the chunk is dropped and nothing is queued or logged. Read
+                    // may return fewer bytes than BytesToRead gave, so the array keeps only those.
+                    Array.Resize(ref recData, _serialPort.Read(recData, 0, bytesToRead));
                 }
                 catch
                 {
@@ -431,9 +440,7 @@ namespace BackEnd
                 }
                 byte[] recdatacopy = recData;
                 
-                // Index 5 matches neither branch, so data from that device is read and then thrown
-                // away.
-                if (((dev.vid == VID[0]) && (dev.pid == PID[0])) || ((dev.vid == VID[4]) && (dev.pid == PID[4])))
+                if (((dev.vid == VID[0]) && (dev.pid == PID[0])) || ((dev.vid == VID[4]) && (dev.pid == PID[4])) || ((dev.vid == VID[5]) && (dev.pid == PID[5])))
                 {
                     this.ds200queue.Add(recData);
                     
@@ -549,6 +556,7 @@ namespace BackEnd
                     }
                         return null;
                 })
+                .Where(d => d != null)
                 .ToList();
             }
         }
@@ -563,11 +571,11 @@ namespace BackEnd
         /// </summary>
         public static List<ComPort> GetAllSerialPorts()
         {
-            // The busy flag is not reset when an exception is caught, so after one failure every
-            // later call returns without scanning.
+            // A pair whose scan throws is skipped; the busy flag is reset once every pair is done.
             if (IsBusyScanningSerial == false)
             {
                 IsBusyScanningSerial = true;
+                comList.Clear();
                 // Loop through all our known VID-PID pairs
                 for (int vidPidCounter = 0; vidPidCounter < VID.Count(); vidPidCounter++)
                 {
@@ -593,7 +601,7 @@ namespace BackEnd
                                     string[] opn3 = device_params_volatile.GetSubKeyNames();
                                     foreach (string _3 in opn3)
                                     {
-                                        string portname = (string)device_params_volatile.OpenSubKey(_3).OpenSubKey("Device Parameters").GetValue("PortName");
+                                        string portname = (string)device_params_volatile.OpenSubKey(_3).OpenSubKey("Device Parameters")?.GetValue("PortName");
                                         string[] SerialPorts = SerialPort.GetPortNames();
                                         // The registry keeps entries for unplugged devices; only
                                         // names listed by GetPortNames right now are accepted.
@@ -603,9 +611,9 @@ namespace BackEnd
                                             try
                                             {
                                                 // The port of the current device, Pico first and
-                                                // then DS200, is tried as a probe: if open, the
-                                                // found port is listed at once; if closed, it is
-                                                // opened to test it.
+                                                // then DS200, is looked at first: if it is open,
+                                                // the found port is listed at once; if closed, the
+                                                // found port is opened to test it.
                                                 Serial_Port = DeviceDictionary.GetDevDict(1)?.raspberryPiPicoW?.Port;
                                                 if (Serial_Port == null)
                                                 {
@@ -630,6 +638,7 @@ namespace BackEnd
                                                     }
                                                     else
                                                     {
+                                                        Serial_Port = new SerialPort(portname);
                                                         try
                                                         {
                                                             Serial_Port.Open();
@@ -683,15 +692,14 @@ namespace BackEnd
                                 }
                             }
                         }
-                        // comList is never cleared, so repeat scans add duplicate entries; Sort
-                        // orders the ports by name.
+                        // Sort orders the ports by name.
                         comList.Sort();
-                        IsBusyScanningSerial = false;
                     }
                     catch
                     {
                     }
                 }
+                IsBusyScanningSerial = false;
             }
             return comList;
         }

@@ -26,6 +26,7 @@ namespace BackEnd
 
         public HidDevice dev;
         public static bool busy = false;
+        private static readonly object busyLock = new object();
 
         private HidDeviceLoader loader = new HidDeviceLoader();
 
@@ -45,7 +46,7 @@ namespace BackEnd
         /// streaming timeout notice goes to receive_queue.
         /// </summary>
         public BlockingCollection<byte[]> read_queue = new BlockingCollection<byte[]>();    // Queue for keeping received streaming messages.
-        public Queue<byte[]> receive_queue = new Queue<byte[]>();
+        public ConcurrentQueue<byte[]> receive_queue = new ConcurrentQueue<byte[]>();
         public Dictionary<byte, byte[]> receivedict = new Dictionary<byte, byte[]>();
 
         // Queues for streaming commands.
@@ -109,31 +110,32 @@ namespace BackEnd
                 stream.Write(buf);
                 messageID++;
             }
-            catch { }
+            catch
+            {
+                return (false);
+            }
 
-            // Write failures are swallowed, so callers always get true.
             return (true);
         }
 
         /// <summary>
         /// Takes one reply from receive_queue; a reply whose byte 2 differs from prevmessageID
-        /// empties the whole queue and leaves readBuffer unchanged.
+        /// empties the whole queue and leaves readBuffer unchanged. The result tells whether the
+        /// reply matched.
         /// </summary>
         public bool Receive(byte[] readBuffer)
         {
-            if (receive_queue.Count > 0)
+            if (receive_queue.TryDequeue(out byte[] buf))
             {
-                byte[] buf = receive_queue.Dequeue();
                 if (buf[2] == prevmessageID)
                 {
                     buf.CopyTo(readBuffer, 0);
                 }
                 else
                 {
-                    receive_queue.Clear();
+                    while (receive_queue.TryDequeue(out _)) { }
                 }
-                // The result compares against the already advanced messageID, not prevmessageID.
-                if (readBuffer[2] == messageID)
+                if (buf[2] == prevmessageID)
                 {
                     return true;
                 }
@@ -155,20 +157,23 @@ namespace BackEnd
             watch.Start();
 
             // Busy-waits up to 5000 ms for another exchange to finish, then stops the GUI and
-            // returns a single-byte array.
-            while (busy)
+            // returns a single-byte array. The lock lets only one thread at a time see busy clear
+            // and set it.
+            lock (busyLock)
             {
-                if (watch.ElapsedMilliseconds > 5000)
+                while (busy)
                 {
-                    ICModel.CurrentIC.StopTryingComms = true;
-                    StopGUIClass.StopGUI();
-                    ICModel.CurrentIC.StopTryingComms = false;
-                    return new byte[1];
+                    if (watch.ElapsedMilliseconds > 5000)
+                    {
+                        ICModel.CurrentIC.StopTryingComms = true;
+                        StopGUIClass.StopGUI();
+                        ICModel.CurrentIC.StopTryingComms = false;
+                        return new byte[1];
+                    }
                 }
-            }
 
-            // Set without a lock, so two threads leaving the wait loop together can both proceed.
-            busy = true;
+                busy = true;
+            }
 
             byte[] outputbuffer = new byte[36];
 
@@ -188,9 +193,8 @@ namespace BackEnd
             // below.
             while (busy)
             {
-                if (receive_queue.Count > 0)
+                if (receive_queue.TryDequeue(out byte[] rec))
                 {
-                    byte[] rec = receive_queue.Dequeue();
                     // Byte 2 of the reply must equal the ID sent; messageID advances only on a
                     // match, so a byte wrap from 255 to 0 keeps sender and device aligned.
                     if (rec[2] != messageID)
@@ -297,8 +301,8 @@ namespace BackEnd
                     }
                     else
                     {
-                        // receive_queue is a plain Queue, filled here and emptied by sender
-                        // methods on other threads without locking.
+                        // receive_queue is a ConcurrentQueue: it is filled here and emptied by
+                        // sender methods on other threads.
                         receive_queue.Enqueue(serializedDataBuffer.ToArray());
                     }
                 }
@@ -306,9 +310,10 @@ namespace BackEnd
                 {
                     switch (e)
                     {
-                        // IOException means the device is gone: the connection is marked down, the
-                        // GUI stopped and listening ends for good.
+                        // IOException means the device is gone: the stream is closed, the connection
+                        // is marked down, the GUI stopped and listening ends for good.
                         case IOException _:
+                            stream.Close();
                             Instance.CTConnected = false;
                             StopGUIClass.StopGUI();
                             return;

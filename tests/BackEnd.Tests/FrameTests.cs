@@ -46,6 +46,16 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void FrameWithNoPayloadIsRead()
+        {
+            byte[] msg = Build(FrameFormat.STANDARD, 0x04, new byte[0]);
+            var parser = new Frame();
+
+            Assert.Equal(FrameResult.DONE, Feed(parser, msg).Last());
+            Assert.Equal(0, parser._data_len);
+        }
+
+        [Fact]
         public void WrongCrcGivesNoFrameAndTheNextFrameIsStillRead()
         {
             byte[] good = Build(FrameFormat.STANDARD, 0x02, new byte[] { 1, 2, 3 });

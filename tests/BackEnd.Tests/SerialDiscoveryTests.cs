@@ -25,7 +25,14 @@ namespace BackEnd.Tests
             Assert.True(listed.Length > 0, "the test needs a port that SerialPort.GetPortNames lists");
             LowPort = listed.First();
             HighPort = listed.Last();
-            // DS200 first in the scan, on the higher port name; then a Pico and an unplugged DS200B.
+            RegisterTools();
+        }
+
+        /// <summary>
+        /// DS200 first in the scan, on the higher port name; then a Pico and an unplugged DS200B.
+        /// </summary>
+        public void RegisterTools()
+        {
             Register("VID_2150&PID_010B", HighPort);
             Register("VID_2E8A&PID_000A", LowPort);
             Register("VID_2150&PID_010C", AbsentPort);
@@ -68,6 +75,40 @@ namespace BackEnd.Tests
             Assert.Equal("000A", pico.pid);
             Assert.Equal("Keyboard Interface", pico.dev_name);
             Assert.Equal(new[] { registry.LowPort, registry.HighPort }, found.Select(p => p.name));
+        }
+
+        [Fact]
+        public void AScanThatFindsNoDeviceKeysLetsTheNextScanRun()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Enum");
+            try
+            {
+                Assert.Empty(SerialComms.GetAllSerialPorts());
+            }
+            finally
+            {
+                registry.RegisterTools();
+            }
+
+            Assert.Equal(2, SerialComms.GetAllSerialPorts().Count);
+        }
+
+        [Fact]
+        public void ProbesTheFoundPortWhenTheCurrentToolsPortIsClosed()
+        {
+            DS200 current = UnconnectedTool.Create<DS200>();
+            current.Port = new SerialPort(MonoRegistryFixture.AbsentPort);
+            DeviceDictionary.AddDevDict(1, new DeviceWrapper { TypeOfTool = "DS200", ds200 = current });
+            try
+            {
+                var found = SerialComms.GetAllSerialPorts();
+
+                Assert.Equal(new[] { registry.LowPort, registry.HighPort }, found.Select(p => p.name));
+            }
+            finally
+            {
+                DeviceDictionary.AddDevDict(1, null);
+            }
         }
 
         [Fact]
