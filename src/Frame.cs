@@ -30,22 +30,22 @@ namespace BackEnd
             if (dflt)
             {
                 _fformat = FrameFormat.STANDARD;
-                _msg_id_counter = 15;
-                _msg_cat = 0;
-                _msg_subcat = 0;
-                _msg_dir = 0;
+                _msg_id_counter = FRAME.DFLT_MSG_ID;
+                _msg_cat = FRAME.DFLT_MSG_CAT;
+                _msg_subcat = FRAME.DFLT_MSG_SUBCAT;
+                _msg_dir = FRAME.DFLT_MSG_DIR;
             }
         }
         public UInt16 PropCrcByte(byte data, UInt16 init)
         {
             UInt16 c = init;
 
-            c ^= (UInt16)(((UInt16)data) << 8);
+            c ^= (UInt16)(data << 8);
             for (int i = 0; i < 8; i++)
             {
                 if ((c & 0x8000) > 0)
                 {
-                    c = (UInt16)(((UInt16)(c << 1)) ^ 0x1021);
+                    c = (UInt16)((c << 1) ^ 0x1021);
                 }
                 else
                 {
@@ -58,7 +58,7 @@ namespace BackEnd
         public byte[] BuildMsg(FrameFormat fformat, UInt64 address_dst, UInt64 address_src, byte dev_typ, byte msg_id_counter, byte msg_cat, byte msg_subcat, byte msg_dir, byte[] data, bool crc_enabled)
         {
             int bytes_initial = 0;
-            UInt16 i;
+            UInt16 crc;
             byte j;
             byte k;
             byte len;
@@ -68,18 +68,18 @@ namespace BackEnd
 
             if (fformat == FrameFormat.STANDARD)
             {
-                bytes_initial = 11 + data.Length;
+                bytes_initial = FRAME.OVERHEAD_STD_LEN + data.Length;
             }
             else if ((fformat == FrameFormat.EXTENDED) | (fformat == FrameFormat.EXTENDED_UI))
             {
-                bytes_initial = 27 + data.Length;
+                bytes_initial = FRAME.OVERHEAD_XTD_LEN + data.Length;
             }
             else
             {
                 bytes_initial = 0;
             }
 
-            if ((bytes_initial == 0) | (bytes_initial > 100))
+            if ((bytes_initial == 0) | (bytes_initial > FRAME.LEN_MAX))
             {
                 return new byte[0];
             }
@@ -87,8 +87,8 @@ namespace BackEnd
             byte[] msg = new byte[bytes_initial];
 
 
-            msg[msg_n++] = 32;
-            msg[msg_n++] = 60;
+            msg[msg_n++] = FRAME.ASCII_SOF0;
+            msg[msg_n++] = FRAME.ASCII_SOF1;
             msg[msg_n++] = (byte)fformat;
             if (fformat != FrameFormat.STANDARD)
             {
@@ -115,13 +115,13 @@ namespace BackEnd
             data.CopyTo(msg, msg_n);
             msg_n += len;
 
-            i = 0xFFFF;
+            crc = FRAME.CRC_INIT;
             for (int m = 0; m < msg_n; m++)
             {
-                i = PropCrcByte(msg[m], i);
+                crc = PropCrcByte(msg[m], crc);
             }
-            HI = (byte)((i >> 8) & 0xFF);
-            LO = (byte)((i >> 0) & 0xFF);
+            HI = (byte)((crc >> 8) & 0xFF);
+            LO = (byte)((crc >> 0) & 0xFF);
 
             msg[msg_n++] = LO;
             msg[msg_n++] = HI;
@@ -132,11 +132,9 @@ namespace BackEnd
         public FrameResult Process(byte b)
         {
             FrameResult frame_result = FrameResult.NONE;
-            DateTime dt_now = DateTime.Now;
 
             if (_state == FrameState.INIT)
             {
-                dt_now = DateTime.Now;
                 _fformat = FrameFormat.NONE;
                 _address_dst = 0;
                 _address_src = 0;
@@ -148,7 +146,7 @@ namespace BackEnd
                 _data_len = 0;
                 _data_buf = new byte[1024];
                 _crc = 0;
-                _crc_calc = 0xFFFF;
+                _crc_calc = FRAME.CRC_INIT;
 
                 frame_result = FrameResult.NONE;
                 _state = FrameState.SOF0;
@@ -156,7 +154,7 @@ namespace BackEnd
 
             if (_state == FrameState.SOF0)
             {
-                if (b == 32)
+                if (b == FRAME.ASCII_SOF0)
                 {
                     _crc_calc = PropCrcByte(b, _crc_calc);
                     frame_result = FrameResult.NONE;
@@ -171,7 +169,7 @@ namespace BackEnd
             }
             else if (_state == FrameState.SOF1)
             {
-                if (b == 60)
+                if (b == FRAME.ASCII_SOF1)
                 {
                     _crc_calc = PropCrcByte(b, _crc_calc);
                     frame_result = FrameResult.NONE;
@@ -186,21 +184,21 @@ namespace BackEnd
             }
             else if (_state == FrameState.FFORMAT)
             {
-                if (b == 97)
+                if (b == (byte)FrameFormat.STANDARD)
                 {
                     _fformat = FrameFormat.STANDARD;
                     _crc_calc = PropCrcByte(b, _crc_calc);
                     frame_result = FrameResult.NONE;
                     _state = FrameState.MSG_ID;
                 }
-                else if (b == 88)
+                else if (b == (byte)FrameFormat.EXTENDED)
                 {
                     _fformat = FrameFormat.EXTENDED;
                     _crc_calc = PropCrcByte(b, _crc_calc);
                     frame_result = FrameResult.NONE;
                     _state = FrameState.ADDR_DST;
                 }
-                else if (b == 90)
+                else if (b == (byte)FrameFormat.EXTENDED_UI)
                 {                    
                     _fformat = FrameFormat.EXTENDED_UI;
                     _crc_calc = PropCrcByte(b, _crc_calc);
@@ -254,14 +252,14 @@ namespace BackEnd
             }
             else if (_state == FrameState.MSG_ID)
             {
-                _msg_id_counter = (byte)(b);
+                _msg_id_counter = b;
                 _crc_calc = PropCrcByte(b, _crc_calc);
                 frame_result = FrameResult.NONE;
                 _state = FrameState.MSG_CAT;
             }
             else if (_state == FrameState.MSG_CAT)
             {
-                _msg_cat = (byte)(b);
+                _msg_cat = b;
                 if (_msg_cat != 0)
                 {
                     _crc_calc = PropCrcByte(b, _crc_calc);
@@ -276,7 +274,7 @@ namespace BackEnd
             }
             else if (_state == FrameState.MSG_SUBCAT)
             {
-                _msg_subcat = (byte)(b);
+                _msg_subcat = b;
                 if (_msg_subcat != 0)
                 {
                     _crc_calc = PropCrcByte(b, _crc_calc);
@@ -291,7 +289,7 @@ namespace BackEnd
             }
             else if (_state == FrameState.MSG_DIR)
             {
-                _msg_dir = (byte)(b);
+                _msg_dir = b;
                 if (_msg_dir != 0)
                 {
                     _crc_calc = PropCrcByte(b, _crc_calc);
@@ -331,7 +329,7 @@ namespace BackEnd
             {
                 if (_frame_i < _data_len)
                 {
-                    _data_buf[_frame_i] = (byte)(b);
+                    _data_buf[_frame_i] = b;
                     _frame_i++;
                     _crc_calc = PropCrcByte(b, _crc_calc);
                 }
@@ -348,7 +346,7 @@ namespace BackEnd
 
                 if (_frame_i <= 1)
                 {
-                    v = (byte)(b);
+                    v = b;
                     v <<= (_frame_i * 8);
                     _frame_i++;
                     _crc |= v;
