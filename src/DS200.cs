@@ -43,7 +43,7 @@ namespace BackEnd
         public void PowerOn()
         {
             byte[] data = new byte[1]; //2 = Power On
-            data[0] = 0x02;
+            data[0] = (byte)DS200_constants.POWER_COMMANDS.POWER_ON;
             byte[] newmessage = frame.BuildMsg(FrameFormat.STANDARD, 0x00, 0x00, 0, PacketID,
                 (int)DS200_constants.MESSAGE_CATEGORY_TYPES.MSG_CAT_DUT_POWER, (int)DS200_constants.DUT_POWER_SUBTYPES.DUT_PWR_STATE,
                 (int)DS200_constants.MESSAGE_DIRECTION.MSG_DIR_SET, data, true);
@@ -52,7 +52,7 @@ namespace BackEnd
         public void PowerOff()
         {
             byte[] data = new byte[1]; //1 = Power Off
-            data[0] = 0x01;
+            data[0] = (byte)DS200_constants.POWER_COMMANDS.POWER_OFF;
             byte[] newmessage = frame.BuildMsg(FrameFormat.STANDARD, 0x00, 0x00, 0x01, PacketID,
                 (int)DS200_constants.MESSAGE_CATEGORY_TYPES.MSG_CAT_DUT_POWER, (int)DS200_constants.DUT_POWER_SUBTYPES.DUT_PWR_STATE,
                 (int)DS200_constants.MESSAGE_DIRECTION.MSG_DIR_SET, data, true);
@@ -111,8 +111,8 @@ namespace BackEnd
             int number_of_bytes, byte[] data, bool ForceStop)
         {
             byte stopOptions;
-            if (ForceStop) { stopOptions = 0x03; }
-            else { stopOptions = (int)0x02; }
+            if (ForceStop) { stopOptions = (byte)DS200_constants.TRANSMISSION_FINAL_ACTION.TRANSMISSION_FINAL_ACTION_FORCE_STOP; }
+            else { stopOptions = (byte)DS200_constants.TRANSMISSION_FINAL_ACTION.TRANSMISSION_FINAL_ACTION_NO_FORCE; }
             byte register_byte0 = (byte)register;
             byte register_byte1 = (byte)(register >> 8);
             byte register_byte2 = (byte)(register >> 16);
@@ -134,15 +134,15 @@ namespace BackEnd
             temp[1] = (byte)peripheral_type;
             temp[2] = (byte)peripheral_select;
             temp[3] = (byte)transmission_type; // 1=Write, 2=Read, 3=Force_Comms
-            temp[4] = (byte)stopOptions;
+            temp[4] = stopOptions;
             temp[5] = (byte)transmission_repeat; // 1=Disabled, 2=Enabled
             temp[6] = register_byte0;
             temp[7] = register_byte1;
             temp[8] = register_byte2;
             temp[9] = register_byte3;
             temp[10] = (byte)register_size;
-            temp[11] = (byte)((int)number_of_bytes & 0xFF);
-            temp[12] = (byte)((int)(number_of_bytes >> 8) & 0xFF);
+            temp[11] = (byte)(number_of_bytes & 0xFF);
+            temp[12] = (byte)((number_of_bytes >> 8) & 0xFF);
 
             for (int i = 13; i < 13 + data.Count(); i++)
             {
@@ -173,7 +173,7 @@ namespace BackEnd
                 amountofbytestoread, new byte[1], DoForceStop);
             // The reply is returned after a 4-byte prefix, which matches the layout GetReply
             // produces. Only byte 1 of the prefix is ever set, and only on timeout.
-            byte[] fullBuffer = new byte[0 + 4];
+            byte[] fullBuffer = new byte[4];
             Stopwatch sw = new Stopwatch();
             sw.Start();
             while (true)
@@ -192,7 +192,7 @@ namespace BackEnd
                 {
                     CommonModule.MessageClass.PublishMessage(
                         "Timed out after 2s waiting for " + amountofbytestoread.ToString() + " bytes from 0x" + v.ToString("X2")
-                        , Brushes.Red); ;
+                        , Brushes.Red);
                     // On timeout, bits 1 to 3 of byte 1 are set so the caller can tell a failure
                     // from data. Only the 4-byte prefix is returned then.
                     fullBuffer[1] |= 0b1110;
@@ -239,7 +239,7 @@ namespace BackEnd
             QueueTransmission(current_identifier, (int)DS200_constants.PERIPHERAL_TYPES.PERIPH_TYPE_DEVICE, 0,
                 (int)DS200_constants.TRANSMISSION_TYPE.WRITE, ((int)DS200_constants.TRANSMISSION_REPEAT.DISABLED), v,
                 data.Count(), data, isstopbitenabled);
-            return new byte[1]; ;
+            return new byte[1];
         }
         public void SetInterrupt(int v)
         {
@@ -286,7 +286,7 @@ namespace BackEnd
         internal void Clear_Queue()
         {
             byte[] data = new byte[2];
-            data[0] = 0x04; //4 = Clear
+            data[0] = (byte)DS200_constants.DEVICE_SETUP_QUEUE_TYPES.DUT_SETUP_QUEUE_DEQUEUE_ALL_TRANSMISSIONS; //4 = Clear
             data[1] = 0x00; //Ignored by firmware?
             byte[] newmessage = frame.BuildMsg(FrameFormat.STANDARD, 0x00, 0x00, 0x00, PacketID,
                 (int)DS200_constants.MESSAGE_CATEGORY_TYPES.MSG_CAT_DUT_INTERFACE, (int)DS200_constants.DUT_INTF.DUT_INTF_SETUP_QUEUE,
@@ -296,7 +296,7 @@ namespace BackEnd
         internal void Release_Queue()
         {
             byte[] data = new byte[2];
-            data[0] = 0x02; //2 = Release Queue
+            data[0] = (byte)DS200_constants.DEVICE_SETUP_QUEUE_TYPES.DUT_SETUP_QUEUE_RELEASE_QUEUE; //2 = Release Queue
             data[1] = 0x00; //Ignored by firmware?
             byte[] newmessage = frame.BuildMsg(FrameFormat.STANDARD, 0x00, 0x00, 0x00, PacketID,
                 (int)DS200_constants.MESSAGE_CATEGORY_TYPES.MSG_CAT_DUT_INTERFACE, (int)DS200_constants.DUT_INTF.DUT_INTF_SETUP_QUEUE,
@@ -306,7 +306,7 @@ namespace BackEnd
         internal void Hold_Queue()
         {
             byte[] data = new byte[2];
-            data[0] = 0x01; //1 = Hold Queue
+            data[0] = (byte)DS200_constants.DEVICE_SETUP_QUEUE_TYPES.DUT_SETUP_QUEUE_HOLD_QUEUE; //1 = Hold Queue
             data[1] = 0x00; //Ignored by firmware?
             byte[] newmessage = frame.BuildMsg(FrameFormat.STANDARD, 0x00, 0x00, 0x00, PacketID,
                 (int)DS200_constants.MESSAGE_CATEGORY_TYPES.MSG_CAT_DUT_INTERFACE, (int)DS200_constants.DUT_INTF.DUT_INTF_SETUP_QUEUE,
@@ -316,7 +316,7 @@ namespace BackEnd
         internal void Hold_Queue_Stream()
         {
             byte[] data = new byte[2];
-            data[0] = 0x05; //5 = Hold Stream Queue
+            data[0] = (byte)DS200_constants.DEVICE_SETUP_QUEUE_TYPES.DUT_SETUP_STREAM_QUEUE_HOLD; //5 = Hold Stream Queue
             data[1] = 0x00; //Ignored by firmware?
             byte[] newmessage = frame.BuildMsg(FrameFormat.STANDARD, 0x00, 0x00, 0x00, PacketID,
                 (int)DS200_constants.MESSAGE_CATEGORY_TYPES.MSG_CAT_DUT_INTERFACE, (int)DS200_constants.DUT_INTF.DUT_INTF_SETUP_QUEUE,
@@ -326,7 +326,7 @@ namespace BackEnd
         internal void Release_Queue_Stream()
         {
             byte[] data = new byte[2];
-            data[0] = 0x06; //6 = Release Stream Queue
+            data[0] = (byte)DS200_constants.DEVICE_SETUP_QUEUE_TYPES.DUT_SETUP_STREAM_QUEUE_RELEASE; //6 = Release Stream Queue
             data[1] = 0x00; //Ignored by firmware?
             byte[] newmessage = frame.BuildMsg(FrameFormat.STANDARD, 0x00, 0x00, 0x00, PacketID,
                 (int)DS200_constants.MESSAGE_CATEGORY_TYPES.MSG_CAT_DUT_INTERFACE, (int)DS200_constants.DUT_INTF.DUT_INTF_SETUP_QUEUE,

@@ -33,7 +33,7 @@ public class DS200_BuildInfo
     /// </summary>
     public static byte[] DS200_build_info_message(byte[] data, UInt16 msg_length)
     {
-        int size = (int)msg_length;
+        int size = msg_length;
         byte[] trimmed = new byte[size];
 
         Buffer.BlockCopy(data, 0, trimmed, 0, size);

@@ -14,13 +14,13 @@ namespace BackEnd
 
         public DS200_message(byte[] data, ushort msg_length)
         {
-            _transaction_type = (int) data[0];
-            _status = (int) data[1];
-            _identifier = (int) data[2];
-            _peripheral_type = (int) data[3];
-            _peripheral_select = (int) data[4];
-            _timestamp = (int) (data[8] << 24) | (data[7] << 16) | (data[6] << 8) | (data[5]);
-            _register_value = (int) (data[12] << 24) | (data[11] << 16) | (data[10] << 8) | (data[9]);
+            _transaction_type = data[0];
+            _status = data[1];
+            _identifier = data[2];
+            _peripheral_type = data[3];
+            _peripheral_select = data[4];
+            _timestamp = (data[8] << 24) | (data[7] << 16) | (data[6] << 8) | (data[5]);
+            _register_value = (data[12] << 24) | (data[11] << 16) | (data[10] << 8) | (data[9]);
             _length = msg_length - 13;     
             int d_length = msg_length - 13;
             _data_buffer = new byte[d_length];
