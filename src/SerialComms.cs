@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using CommonModule;
 using static BackEnd.Exclusions;
 using static BackEnd.BackEnd;
+using static BackEnd.RaspberryPicoPiW_constants;
 using System.Windows.Controls;
 using System.Resources;
 using Action = System.Action;
@@ -110,7 +111,7 @@ namespace BackEnd
         public BlockingCollection<byte[]> rpiqueue = new BlockingCollection<byte[]>();
         public BlockingCollection<byte[]> ds200queue = new BlockingCollection<byte[]>();
         private List<byte> buffer_list = new List<byte>();
-        private byte HeaderA = 0xCC, HeaderB = 0xEF;
+        private const byte HeaderA = 0xCC, HeaderB = 0xEF;
         public List<byte> CurrentBuffer = new List<byte>();
         public BlockingCollection<byte[]> CurrentBufferCollection = new BlockingCollection<byte[]>();
         public List<byte> StreamingBuffer = new List<byte>();
@@ -126,10 +127,9 @@ namespace BackEnd
         public void OpenCOMPortAndStartListening(string VID, string PID, string productname)
         {
             // Find COM port matching VID, PID and instantiate a serial port object for that port
-            var portslist = comList;
             // Works from the last scanned comList, so GetAllSerialPorts must have run first or no
             // port is found.
-            string name = FindComPortNameByID(VID, PID, productname, portslist);
+            string name = FindComPortNameByID(VID, PID, productname, comList);
             if (IsPortOpen)
             {
                 try
@@ -149,14 +149,14 @@ namespace BackEnd
                 if (DeviceName.ToLower().Contains("raspberry"))
                 {
                     // Raspberry Pi configuration details
-                    Port.BaudRate = Convert.ToInt32(115200);
+                    Port.BaudRate = 115200;
                     Port.DataBits = 8;
                     Port.Parity = Parity.None;
                     Port.StopBits = StopBits.One;
                     Port.DtrEnable = true;
                     Port.RtsEnable = true;
 
-                    var task = Task.Factory.StartNew(() => HandleRPIData());
+                    Task.Factory.StartNew(() => HandleRPIData());
                 }
                 else
                 {
@@ -165,7 +165,7 @@ namespace BackEnd
                         // A fresh Frame parser must exist before the DS200 task reads its first
                         // byte.
                         newPacket = new Frame();
-                        var task = Task.Factory.StartNew(() => HandleDS200BufferData());
+                        Task.Factory.StartNew(() => HandleDS200BufferData());
                     }
                 }
 
@@ -211,7 +211,7 @@ namespace BackEnd
                     {
                         // While streaming, a 6-byte header with command 1 is the stop marker and
                         // ends streaming mode.
-                        if ((this.CurrentBuffer.Count >= 6) && (this.CurrentBuffer[0] == 0xCC) && (this.CurrentBuffer[1] == 0xEF) && (this.CurrentBuffer[4] == 0xCC) && (this.CurrentBuffer[5] == 0xEF) && (this.CurrentBuffer[3] == 1))
+                        if ((this.CurrentBuffer.Count >= 6) && (this.CurrentBuffer[0] == HeaderA) && (this.CurrentBuffer[1] == HeaderB) && (this.CurrentBuffer[4] == HeaderA) && (this.CurrentBuffer[5] == HeaderB) && (this.CurrentBuffer[3] == (int)GENERAL_COMMANDS.CMD_STOP_STREAMING))
                         {
                             this.CurrentBuffer.RemoveRange(0, 6);
                             full_message = true;
@@ -246,9 +246,9 @@ namespace BackEnd
                                 full_message = false;
                             }
                         }
-                        if ((this.CurrentBuffer.Count >= 6) && (this.CurrentBuffer[0] == 0xCC) && (this.CurrentBuffer[1] == 0xEF) && (this.CurrentBuffer[4] == 0xCC) && (this.CurrentBuffer[5] == 0xEF))
+                        if ((this.CurrentBuffer.Count >= 6) && (this.CurrentBuffer[0] == HeaderA) && (this.CurrentBuffer[1] == HeaderB) && (this.CurrentBuffer[4] == HeaderA) && (this.CurrentBuffer[5] == HeaderB))
                         {
-                            if (this.CurrentBuffer[3] == 0x30 || this.CurrentBuffer[3] == 0x11 || this.CurrentBuffer[3] == 0x21)
+                            if (this.CurrentBuffer[3] == (int)IQS9320_I2C_COMMANDS.CMD_IQS9320_I2C_READ_SINGLE || this.CurrentBuffer[3] == (int)IQS7220A_COMMANDS.CMD_IQS7220A_I2C_READ_SINGLE || this.CurrentBuffer[3] == (int)IQS7320A_COMMANDS.CMD_IQS7320A_I2C_READ_SINGLE)
                             {
                                 // A data reply is 6 header bytes plus AMOUNT payload bytes; with
                                 // AMOUNT of 8 it needs 14 buffered bytes before it is queued.
@@ -261,7 +261,7 @@ namespace BackEnd
                                     this.CurrentBuffer.RemoveRange(0, AMOUNT + 6);
                                 }
                             }
-                            else if (this.CurrentBuffer[3] == 0x34 || this.CurrentBuffer[3] == 0x16 || this.CurrentBuffer[3] == 0x28)
+                            else if (this.CurrentBuffer[3] == (int)IQS9320_I2C_COMMANDS.CMD_IQS9320_STREAM_I2C_READ_SINGLE || this.CurrentBuffer[3] == (int)IQS7220A_COMMANDS.CMD_IQS7220A_STREAM_I2C_READ_SINGLE || this.CurrentBuffer[3] == (int)IQS7320A_COMMANDS.CMD_IQS7320A_STREAM_I2C_READ_SINGLE)
                             {
                                 // These commands give a 10-byte acknowledgement and turn streaming
                                 // on, so any later bytes are read as stream packets.
@@ -272,7 +272,7 @@ namespace BackEnd
                                     full_message = true;
                                 }
                             }
-                            else if (this.CurrentBuffer[3] == 0x35 || this.CurrentBuffer[3] == 0x17 || this.CurrentBuffer[3] == 0x29)
+                            else if (this.CurrentBuffer[3] == (int)IQS9320_I2C_COMMANDS.CMD_IQS9320_STREAM_I2C_READ_MULTI || this.CurrentBuffer[3] == (int)IQS7220A_COMMANDS.CMD_IQS7220A_STREAM_I2C_READ_MULTI || this.CurrentBuffer[3] == (int)IQS7320A_COMMANDS.CMD_IQS7320A_STREAM_I2C_READ_MULTI)
                             {
                                 if (this.CurrentBuffer.Count >= 10)
                                 {
@@ -281,19 +281,19 @@ namespace BackEnd
                                     full_message = true;
                                 }
                             }
-                            else if (this.CurrentBuffer[3] == 0x00)
+                            else if (this.CurrentBuffer[3] == (int)GENERAL_COMMANDS.CMD_SETUP)
                             {
                                 this.CurrentBuffer.RemoveRange(0, 6);
                                 full_message = true;
                             }
-                            else if (this.CurrentBuffer[3] == 0x01)
+                            else if (this.CurrentBuffer[3] == (int)GENERAL_COMMANDS.CMD_STOP_STREAMING)
                             {
                                 this.CurrentBuffer.RemoveRange(0, 6);
                                 full_message = true;
                                 RPiStreamingOn = false;
                                 StopStreamingReceived = true;
                             }
-                            else if (this.CurrentBuffer[3] == 0x31 || this.CurrentBuffer[3] == 0x12 || this.CurrentBuffer[3] == 0x22)
+                            else if (this.CurrentBuffer[3] == (int)IQS9320_I2C_COMMANDS.CMD_IQS9320_I2C_WRITE_SINGLE || this.CurrentBuffer[3] == (int)IQS7220A_COMMANDS.CMD_IQS7220A_I2C_WRITE_SINGLE || this.CurrentBuffer[3] == (int)IQS7320A_COMMANDS.CMD_IQS7320A_I2C_WRITE_SINGLE)
                             {
                                 if (this.CurrentBuffer.Count >= 10)
                                 {
@@ -438,7 +438,6 @@ namespace BackEnd
                 {
                     return;
                 }
-                byte[] recdatacopy = recData;
                 
                 if (((dev.vid == VID[0]) && (dev.pid == PID[0])) || ((dev.vid == VID[4]) && (dev.pid == PID[4])) || ((dev.vid == VID[5]) && (dev.pid == PID[5])))
                 {
@@ -446,15 +445,15 @@ namespace BackEnd
                     
                     if ((DS200Logging == true))
                     {
-                        WriteDataToLog(recdatacopy, "REC:");
+                        WriteDataToLog(recData, "REC:");
                     }
                 }
                 else if (((dev.vid == VID[1]) && (dev.pid == PID[1])) || ((dev.vid == VID[2]) && (dev.pid == PID[2])) || ((dev.vid == VID[3]) && (dev.pid == PID[3])))
                 {
-                    rpiqueue.Add(recdatacopy);
+                    rpiqueue.Add(recData);
                     if (RPiLogging == true)
                     {
-                        WriteDataToLog(recdatacopy, "REC:");
+                        WriteDataToLog(recData, "REC:");
                     }
                 }
             }
@@ -482,9 +481,9 @@ namespace BackEnd
                             // Category 2, subcategory 1 with direction 5 is a reply message; it
                             // goes to the streaming queue only if streaming has started and its
                             // identifier was registered.
-                            if (newPacket._msg_cat == (byte)0x02 && newPacket._msg_subcat == 1)
+                            if (newPacket._msg_cat == (int)DS200_constants.MESSAGE_CATEGORY_TYPES.MSG_CAT_DUT_INTERFACE && newPacket._msg_subcat == (int)DS200_constants.DUT_INTF.DUT_INTF_QUEUE_TRANSMISSION)
                             {
-                                if (newPacket._msg_dir == 0x05)
+                                if (newPacket._msg_dir == (int)DS200_constants.MESSAGE_DIRECTION.MSG_DIR_STREAMING)
                                 {
                                     DS200_message rec_DS200_Message = new DS200_message(newPacket._data_buf, newPacket._data_len);
                                     if (StreamingStarted && StreamingIdentifiers.Contains((byte)rec_DS200_Message._identifier))
@@ -505,7 +504,7 @@ namespace BackEnd
                                     }
                                 }
                             }
-                            else if (newPacket._msg_cat == (byte)0x04 && newPacket._msg_subcat == 5)
+                            else if (newPacket._msg_cat == (int)DS200_constants.MESSAGE_CATEGORY_TYPES.MSG_CAT_ETE_CONFIG && newPacket._msg_subcat == (int)DS200_constants.ETE_CONF.ETE_CONF_BUILD_INFO)
                             {
                                 DS200_BuildInfo.Deserialize((from b1 in newPacket._data_buf
                                                              select (int)b1).ToList());
@@ -588,20 +587,20 @@ namespace BackEnd
 
                         RegistryKey LMkey = Registry.LocalMachine;
                         RegistryKey pidvidreader = LMkey.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
-                        string[] optionnames1 = pidvidreader.GetSubKeyNames();
-                        foreach (string _1 in optionnames1)    // USB, FTDIBUS, BTHENUM, BTHLEDevice, SWD, ROOT, PCI, SCSI, HID, {GUID}
+                        string[] enumeratorNames = pidvidreader.GetSubKeyNames();
+                        foreach (string enumeratorName in enumeratorNames)    // USB, FTDIBUS, BTHENUM, BTHLEDevice, SWD, ROOT, PCI, SCSI, HID, {GUID}
                         {
-                            RegistryKey options1 = pidvidreader.OpenSubKey(_1);
-                            string[] opn2 = options1.GetSubKeyNames();
-                            foreach (string _2 in opn2)
+                            RegistryKey enumeratorKey = pidvidreader.OpenSubKey(enumeratorName);
+                            string[] deviceIds = enumeratorKey.GetSubKeyNames();
+                            foreach (string deviceId in deviceIds)
                             {
-                                if (vidpid.Match(_2).Success)
+                                if (vidpid.Match(deviceId).Success)
                                 {
-                                    RegistryKey device_params_volatile = options1.OpenSubKey(_2);
-                                    string[] opn3 = device_params_volatile.GetSubKeyNames();
-                                    foreach (string _3 in opn3)
+                                    RegistryKey deviceKey = enumeratorKey.OpenSubKey(deviceId);
+                                    string[] instanceIds = deviceKey.GetSubKeyNames();
+                                    foreach (string instanceId in instanceIds)
                                     {
-                                        string portname = (string)device_params_volatile.OpenSubKey(_3).OpenSubKey("Device Parameters")?.GetValue("PortName");
+                                        string portname = (string)deviceKey.OpenSubKey(instanceId).OpenSubKey("Device Parameters")?.GetValue("PortName");
                                         string[] SerialPorts = SerialPort.GetPortNames();
                                         // The registry keeps entries for unplugged devices; only
                                         // names listed by GetPortNames right now are accepted.
