@@ -5,6 +5,7 @@ using System.Linq;
 using static CommonModule.MessageClass;
 using System.Windows.Media;
 using System.Windows;
+using static BackEnd.RaspberryPicoPiW_constants;
 
 namespace BackEnd
 {
@@ -122,7 +123,7 @@ namespace BackEnd
             PacketID += 1;
             // Sub-command 0 is setup. Every argument is truncated to a byte, so values above 255
             // wrap.
-            var senddata = BuildMessage(new byte[] { 0, (byte)device_type, (byte)num_columns, (byte)num_rows });
+            var senddata = BuildMessage(new byte[] { (byte)GENERAL_COMMANDS.CMD_SETUP, (byte)device_type, (byte)num_columns, (byte)num_rows });
 
             Send(senddata);
         }
@@ -130,7 +131,7 @@ namespace BackEnd
         public void SetupDevice(int device_type)
         {
             PacketID += 1;
-            var senddata = BuildMessage(new byte[] { 0, (byte)device_type });
+            var senddata = BuildMessage(new byte[] { (byte)GENERAL_COMMANDS.CMD_SETUP, (byte)device_type });
 
             Send(senddata);
         }
@@ -145,7 +146,7 @@ namespace BackEnd
             StopStreamingReceived = false;
 
             // Send the stop streaming command
-            var senddata = BuildMessage(new byte[] { 1 });
+            var senddata = BuildMessage(new byte[] { (byte)GENERAL_COMMANDS.CMD_STOP_STREAMING });
             // The flag is cleared before sending so an acknowledgement from an earlier call cannot
             // satisfy this wait.
             Send(senddata);
@@ -171,7 +172,7 @@ namespace BackEnd
         public void StopSerialComms()
         {
             // Sub-command 2. This call does not wait for any reply.
-            var senddata = BuildMessage(new byte[] { 2 });
+            var senddata = BuildMessage(new byte[] { (byte)GENERAL_COMMANDS.CMD_STOP_SERIAL_COMMS });
             Send(senddata);
         }
 
@@ -199,7 +200,7 @@ namespace BackEnd
                 LE_register_addr.Add(reg_addr_byte);
                 LE_register_addr.Add(0);
             }
-            var senddata = BuildMessage(new byte[] { 0x30, device_addr, LE_register_addr[0], LE_register_addr[1], (byte)num_bytes });
+            var senddata = BuildMessage(new byte[] { (byte)IQS9320_I2C_COMMANDS.CMD_IQS9320_I2C_READ_SINGLE, device_addr, LE_register_addr[0], LE_register_addr[1], (byte)num_bytes });
             AmountOfBytesRequested = num_bytes;
             // The requested length is queued in the order of sending, so each queued length
             // belongs to the next outstanding read.
@@ -240,7 +241,7 @@ namespace BackEnd
                 LE_register_addr.Add(0);
             }
 
-            var senddata = BuildMessage(new byte[] { 0x31, device_addr, LE_register_addr[0], LE_register_addr[1], (byte)num_bytes }.Concat(writedata).ToArray());
+            var senddata = BuildMessage(new byte[] { (byte)IQS9320_I2C_COMMANDS.CMD_IQS9320_I2C_WRITE_SINGLE, device_addr, LE_register_addr[0], LE_register_addr[1], (byte)num_bytes }.Concat(writedata).ToArray());
 
             Send(senddata);
             // The frame is sent without waiting for a reply. The returned four zero bytes do not
@@ -270,7 +271,7 @@ namespace BackEnd
             // bytes per register, then one length per register. num_bytes must be in the same
             // order as register_addr. The interval is truncated to a byte, so the maximum is 255
             // ms.
-            var senddata = BuildMessage(new byte[] { 0x34, (byte)report_interval_ms, device_addr, (byte)register_addr.Count() }.Concat(LE_register_addr).Concat(num_bytes).ToArray());
+            var senddata = BuildMessage(new byte[] { (byte)IQS9320_I2C_COMMANDS.CMD_IQS9320_STREAM_I2C_READ_SINGLE, (byte)report_interval_ms, device_addr, (byte)register_addr.Count() }.Concat(LE_register_addr).Concat(num_bytes).ToArray());
             Send(senddata);
         }
 
@@ -294,7 +295,7 @@ namespace BackEnd
             }
             // The device count comes from AmountOfDevices, not from device_addr.Length. They must
             // agree or the device will misparse the rest of the payload.
-            var senddata = BuildMessage(new byte[] { 0x35, (byte)report_interval_ms, (byte)AmountOfDevices }.Concat(device_addr).Append((byte)register_addr.Count()).Concat(LE_register_addr).Concat(num_bytes).ToArray());
+            var senddata = BuildMessage(new byte[] { (byte)IQS9320_I2C_COMMANDS.CMD_IQS9320_STREAM_I2C_READ_MULTI, (byte)report_interval_ms, (byte)AmountOfDevices }.Concat(device_addr).Append((byte)register_addr.Count()).Concat(LE_register_addr).Concat(num_bytes).ToArray());
             Send(senddata);
         }
 
@@ -306,7 +307,7 @@ namespace BackEnd
         {
             int this_packet_id = PacketID;
             byte reg_addr = (byte)Convert.ToInt32(register_addr, 16);
-            var senddata = BuildMessage(new byte[] { 0x11, (byte)device_select, device_addr, reg_addr, (byte)num_bytes });
+            var senddata = BuildMessage(new byte[] { (byte)IQS7220A_COMMANDS.CMD_IQS7220A_I2C_READ_SINGLE, (byte)device_select, device_addr, reg_addr, (byte)num_bytes });
             AmountOfBytesRequested = num_bytes;
             SerialComms.AmountOfReadBytesRequested.Enqueue(num_bytes);
 
@@ -333,7 +334,7 @@ namespace BackEnd
         public byte[] iqs7220a_i2c_write_single(int device_select, string register_addr, int num_bytes, byte device_addr, byte[] writedata)
         {
             byte reg_addr = (byte)Convert.ToInt32(register_addr, 16);
-            var senddata = BuildMessage(new byte[] { 0x12, (byte)device_select, device_addr, reg_addr, (byte)num_bytes }.Concat(writedata).ToArray());
+            var senddata = BuildMessage(new byte[] { (byte)IQS7220A_COMMANDS.CMD_IQS7220A_I2C_WRITE_SINGLE, (byte)device_select, device_addr, reg_addr, (byte)num_bytes }.Concat(writedata).ToArray());
 
             Send(senddata);
             return new byte[4];
@@ -346,7 +347,7 @@ namespace BackEnd
             {
                 LE_register_addr.Add((byte)Convert.ToInt32(reg, 16));
             }
-            var senddata = BuildMessage(new byte[] { 0x16, (byte)report_interval_ms, (byte)device_select, device_addr, (byte)register_addr.Count() }.Concat(LE_register_addr).Concat(num_bytes).ToArray());
+            var senddata = BuildMessage(new byte[] { (byte)IQS7220A_COMMANDS.CMD_IQS7220A_STREAM_I2C_READ_SINGLE, (byte)report_interval_ms, (byte)device_select, device_addr, (byte)register_addr.Count() }.Concat(LE_register_addr).Concat(num_bytes).ToArray());
             Send(senddata);
         }
 
@@ -359,7 +360,7 @@ namespace BackEnd
             }
             // Unlike the other multi-device stream commands, no device count is sent. The device
             // must infer it from the layout.
-            var senddata = BuildMessage(new byte[] { 0x17, (byte)report_interval_ms }.Concat(device_addr).Append((byte)register_addr.Count()).Concat(LE_register_addr).Concat(num_bytes).ToArray());
+            var senddata = BuildMessage(new byte[] { (byte)IQS7220A_COMMANDS.CMD_IQS7220A_STREAM_I2C_READ_MULTI, (byte)report_interval_ms }.Concat(device_addr).Append((byte)register_addr.Count()).Concat(LE_register_addr).Concat(num_bytes).ToArray());
             Send(senddata);
         }
 
@@ -367,7 +368,7 @@ namespace BackEnd
         {
             int this_packet_id = PacketID;
             byte reg_addr = (byte)Convert.ToInt32(register_addr, 16);
-            var senddata = BuildMessage(new byte[] { 0x21, (byte)device_select, device_addr, reg_addr, (byte)num_bytes });
+            var senddata = BuildMessage(new byte[] { (byte)IQS7320A_COMMANDS.CMD_IQS7320A_I2C_READ_SINGLE, (byte)device_select, device_addr, reg_addr, (byte)num_bytes });
             AmountOfBytesRequested = num_bytes;
             SerialComms.AmountOfReadBytesRequested.Enqueue(num_bytes);
 
@@ -390,7 +391,7 @@ namespace BackEnd
         public byte[] iqs7320a_i2c_write_single(int device_select, string register_addr, int num_bytes, byte device_addr, byte[] writedata)
         {
             byte reg_addr = (byte)Convert.ToInt32(register_addr, 16);
-            var senddata = BuildMessage(new byte[] { 0x22, (byte)device_select, device_addr, reg_addr, (byte)num_bytes }.Concat(writedata).ToArray());
+            var senddata = BuildMessage(new byte[] { (byte)IQS7320A_COMMANDS.CMD_IQS7320A_I2C_WRITE_SINGLE, (byte)device_select, device_addr, reg_addr, (byte)num_bytes }.Concat(writedata).ToArray());
 
             Send(senddata);
             return new byte[4];
@@ -403,7 +404,7 @@ namespace BackEnd
             {
                 LE_register_addr.Add((byte)Convert.ToInt32(reg, 16));
             }
-            var senddata = BuildMessage(new byte[] { 0x28, (byte)report_interval_ms, (byte)device_select, device_addr, (byte)register_addr.Count() }.Concat(LE_register_addr).Concat(num_bytes).ToArray());
+            var senddata = BuildMessage(new byte[] { (byte)IQS7320A_COMMANDS.CMD_IQS7320A_STREAM_I2C_READ_SINGLE, (byte)report_interval_ms, (byte)device_select, device_addr, (byte)register_addr.Count() }.Concat(LE_register_addr).Concat(num_bytes).ToArray());
             Send(senddata);
         }
 
@@ -414,7 +415,7 @@ namespace BackEnd
             {
                 LE_register_addr.Add((byte)Convert.ToInt32(reg, 16));
             }
-            var senddata = BuildMessage(new byte[] { 0x29, (byte)report_interval_ms, (byte)AmountOfDevices }.Concat(device_addr).Append((byte)register_addr.Count()).Concat(LE_register_addr).Concat(num_bytes).ToArray());
+            var senddata = BuildMessage(new byte[] { (byte)IQS7320A_COMMANDS.CMD_IQS7320A_STREAM_I2C_READ_MULTI, (byte)report_interval_ms, (byte)AmountOfDevices }.Concat(device_addr).Append((byte)register_addr.Count()).Concat(LE_register_addr).Concat(num_bytes).ToArray());
             Send(senddata);
         }
     }
