@@ -7,8 +7,8 @@ namespace BackEnd
     public class CT210_constants
     {
         /// <summary>
-        /// Op-codes in byte 0 of a report. Where DS100 sends the same command as a raw op-code,
-        /// that value is used here.
+        /// Op-codes in byte 0 of a report. DS100 sends the same op-codes for the commands it
+        /// shares with CT210.
         /// </summary>
         public enum FUNCTION_IDS
         {

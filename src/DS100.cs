@@ -21,7 +21,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x01;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_SetICType;
             outputreport_data[1] = 0x02;
             outputreport_data[2] = 0x00;
             outputreport_data[3] = (byte)ic_type;
@@ -31,21 +31,21 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x02;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_PowerOn;
             return SendReceive(outputreport_data);
         }
         public byte[] PowerOff()
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x03;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_PowerOff;
             return SendReceive(outputreport_data);
         }
         public byte[] SetDUTVoltage(double voltage)
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x07;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_SetOutput;
             // Scales the voltage onto a 12-bit DAC range where 6.6 V is full scale. For example,
             // 3.3 V gives 3.3 / 6.6 * 4096 = 2048 (0x800). The (int) cast truncates, and 6.6 V or
             // more gives 4096 or higher, whose bits above 0xFFF are dropped by the masks below.
@@ -63,7 +63,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x02;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_PowerOn;
             outputreport_data[1] = 0x01;
             outputreport_data[2] = 0x01;
             return SendReceive(outputreport_data);
@@ -72,7 +72,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x03;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_PowerOff;
             outputreport_data[1] = 0x01;
             outputreport_data[2] = 0x01;
             return SendReceive(outputreport_data);
@@ -81,7 +81,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x07;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_SetOutput;
             double dac_value = ((voltage / 6.6) * 4096);
             byte HI = (byte)(((int)dac_value & 0xFF0) >> 4);
             // Same packing as SetDUTVoltage, but the low nibble of LO is set to 1. That bit is the
@@ -96,11 +96,11 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x04;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_TestMode;
             outputreport_data[1] = (byte)TMEntry_data.Length;
             // CopyTo throws if TMEntry_data does not fit in the 32 bytes after the header. Byte 1
             // stores the length as a byte, so it wraps above 255.
-            TMEntry_data.CopyTo((Array)outputreport_data, 2);
+            TMEntry_data.CopyTo(outputreport_data, 2);
             SendReceive(outputreport_data);
             // SendReceive's result is discarded here, so the caller always gets a fresh all-zero
             // 36-byte array.
@@ -124,7 +124,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x05;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_Setup_Comms;
             outputreport_data[1] = 0x02;
             outputreport_data[2] = (byte)comms_type;
             outputreport_data[3] = (byte)comms_speed;
@@ -140,7 +140,7 @@ namespace BackEnd
             byte SECONDBYTE = (byte)((baudrate / 0x100) % 0x100);
             byte THIRDBYTE = (byte)(baudrate % 0x100);
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x05;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_Setup_Comms;
             outputreport_data[1] = 0x05;
             outputreport_data[2] = 0x04;
             outputreport_data[3] = 0x04;
@@ -153,7 +153,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x09;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_GetFWversion;
             outputreport_data[1] = 0x00;
             outputreport_data[2] = 0x00;
             return SendReceive(outputreport_data);
@@ -163,7 +163,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0xFB;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_GetMCUid;
             outputreport_data[1] = 0x00;
             outputreport_data[2] = 0x00;
             return SendReceive(outputreport_data);
@@ -173,7 +173,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x0A;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_CommsRead;
             outputreport_data[1] = 0x01;
             outputreport_data[2] = length;
             return SendReceive(outputreport_data);
@@ -182,9 +182,9 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x0B;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_CommsWrite;
             outputreport_data[1] = (byte)data.Length;
-            data.CopyTo((Array)outputreport_data, 2);
+            data.CopyTo(outputreport_data, 2);
             SendReceive(outputreport_data);
             return inputreport_data;
         }
@@ -192,7 +192,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x0F; //Command
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_I2C_Config; //Command
             outputreport_data[1] = 0x06; //Length
             outputreport_data[2] = (byte)i2c_type;
             outputreport_data[3] = (byte)i2c_pullup; //Pull up resistors
@@ -208,7 +208,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x10; //Command
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_ReadIO; //Command
             outputreport_data[1] = 0x01; //Length
             outputreport_data[2] = (byte)io_nr; //IO nr
             return SendReceive(outputreport_data);
@@ -217,7 +217,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x11; //Command
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_WriteIO; //Command
             outputreport_data[1] = 0x02; //Length
             outputreport_data[2] = (byte)io_nr; //IO nr
             outputreport_data[3] = (byte)io_state; //High/Low
@@ -227,7 +227,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x12;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_I2CRead;
             outputreport_data[1] = 0x01;
             outputreport_data[2] = addr;
             // The count is cast to a byte, so it wraps above 255.
@@ -238,7 +238,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x13;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_STOPBIT_Control;
             outputreport_data[1] = 0x01;
             outputreport_data[2] = (byte)stopBit;
             return SendReceive(outputreport_data);
@@ -247,7 +247,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x06;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_SetFixRef;
             outputreport_data[1] = 0x01;
             outputreport_data[2] = 0x01;
             return SendReceive(outputreport_data);
@@ -257,7 +257,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x14;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_SStreamingSetLen;
             outputreport_data[1] = 0x02;
             // The length is sent big-endian in two bytes. For 300 (0x012C) this gives 0x01 and
             // 0x2C. Bits above 16 are dropped.
@@ -269,7 +269,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x0D;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_StreamingReset;
             return SendReceive(outputreport_data);
         }
         /// <summary>
@@ -282,7 +282,7 @@ namespace BackEnd
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
             List<byte> bufferContents = new List<byte>();
-            outputreport_data[0] = 0x15;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_SStreamingLoad;
             // maxDataPerReport (31), nrReports, zeroCount and firstReportByte are computed but not
             // used for what is sent.
             int maxDataPerReport = outputreport_data.Length - 3;
@@ -359,7 +359,7 @@ namespace BackEnd
                 buffer.Add(listAddress[x]);
                 for (int s = 0; s < listLen[x] - 1; s++)
                 {
-                    buffer.Add((byte)0);
+                    buffer.Add(0);
                 }
             }
             data = buffer.ToArray();
@@ -371,7 +371,7 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x1A;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_EventMode;
             outputreport_data[1] = 0x01;
             outputreport_data[2] = (byte)eventmode_state;
             return SendReceive(outputreport_data);
@@ -381,17 +381,17 @@ namespace BackEnd
         {
             byte[] inputreport_data = new byte[36];
             byte[] outputreport_data = new byte[34];
-            outputreport_data[0] = 0x1A;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_EventMode;
             outputreport_data[1] = 0x07;
             outputreport_data[2] = (byte)rdy_usage;
             // Each 16-bit value is split big-endian into HI and LO bytes. For example, 1000 gives
             // 0x03 and 0xE8. Values of 65536 or more wrap.
-            byte polling_speedHI = (byte)(((int)polling_speed / 256) % 256);
-            byte polling_speedLO = (byte)((int)polling_speed % 256);
-            byte polling_durationHI = (byte)(((int)polling_duration / 256) % 256);
-            byte polling_durationLO = (byte)((int)polling_duration % 256);
-            byte polling_windowHI = (byte)(((int)polling_window / 256) % 256);
-            byte polling_windowLO = (byte)((int)polling_window % 256);
+            byte polling_speedHI = (byte)((polling_speed / 256) % 256);
+            byte polling_speedLO = (byte)(polling_speed % 256);
+            byte polling_durationHI = (byte)((polling_duration / 256) % 256);
+            byte polling_durationLO = (byte)(polling_duration % 256);
+            byte polling_windowHI = (byte)((polling_window / 256) % 256);
+            byte polling_windowLO = (byte)(polling_window % 256);
             outputreport_data[3] = polling_speedHI;
             outputreport_data[4] = polling_speedLO;
             outputreport_data[5] = polling_durationHI;
@@ -404,7 +404,7 @@ namespace BackEnd
         {
             byte[] outputreport_data = new byte[34];
             byte[] inputreport_data = new byte[36];
-            outputreport_data[0] = 0xC1;
+            outputreport_data[0] = (byte)CT210_constants.FUNCTION_IDS.FUNCID_LED;
             outputreport_data[1] = 0x01;
             outputreport_data[2] = (byte)colour;
             return SendReceive(outputreport_data);
