@@ -135,21 +135,21 @@ namespace BackEnd
         /// </summary>
         public bool IOLow() // Function to check if IO is Low, if yes then return true otherwise return false
         {
-            bool liow;
+            bool ioLow;
             byte[] returnBuffer;
 
             returnBuffer = ReadIO(IO_NR.IONr10);
 
             if (returnBuffer[4] == 1)
             {
-                liow = true; // IOLOW = True because value 0x01 from ReadIO returnBuffer location 4
+                ioLow = true; // IOLOW = True because value 0x01 from ReadIO returnBuffer location 4
             }
             else
             {
-                liow = false; // IOLOW = False (value not 0x01, no need to explicitly declare, but done for clarity)
+                ioLow = false; // IOLOW = False (value not 0x01, no need to explicitly declare, but done for clarity)
             }
 
-            return liow; // return value. If true, IOLOW = True. If false, IOLOW = False
+            return ioLow; // return value. If true, IOLOW = True. If false, IOLOW = False
 
         }
 
@@ -1038,7 +1038,7 @@ namespace BackEnd
                 // A length of 0 still adds the address byte.
                 for (int j = 0; j < (listLen[i] - 1); j++)
                 {
-                    dataToSend.Add((byte)0);
+                    dataToSend.Add(0);
                 }
             }
             byte[] dataSend = dataToSend.ToArray();
@@ -1154,16 +1154,16 @@ namespace BackEnd
             Byte bytepolls = (byte)(polling_speed % (256));
 
             Byte bytepolldurf = (byte)(polling_duration / (256) % (256));
-            Byte bytepollding = (byte)(polling_duration % (256));
+            Byte bytepolldurs = (byte)(polling_duration % (256));
 
             Byte bytepollwindowf = (byte)(polling_window / (256) % (256));
-            Byte bytepollingwindows = (byte)(polling_window % (256));
+            Byte bytepollwindows = (byte)(polling_window % (256));
             pWriteBuffer[3] = bytepollf;
             pWriteBuffer[4] = bytepolls;
             pWriteBuffer[5] = bytepolldurf;
-            pWriteBuffer[6] = bytepollding;
+            pWriteBuffer[6] = bytepolldurs;
             pWriteBuffer[7] = bytepollwindowf;
-            pWriteBuffer[8] = bytepollingwindows;
+            pWriteBuffer[8] = bytepollwindows;
             return SendReceive(pWriteBuffer);
         }
 
@@ -1182,17 +1182,17 @@ namespace BackEnd
             byte bytepolls = (byte)(polling_speed);
 
             byte bytepolldurf = (byte)(polling_duration >> 8);
-            byte bytepollding = (byte)(polling_duration);
+            byte bytepolldurs = (byte)(polling_duration);
 
             byte bytepollwindowf = (byte)(polling_window >> 8);
-            byte bytepollingwindows = (byte)(polling_window);
+            byte bytepollwindows = (byte)(polling_window);
 
             pWriteBuffer[3] = bytepollf;
             pWriteBuffer[4] = bytepolls;
             pWriteBuffer[5] = bytepolldurf;
-            pWriteBuffer[6] = bytepollding;
+            pWriteBuffer[6] = bytepolldurs;
             pWriteBuffer[7] = bytepollwindowf;
-            pWriteBuffer[8] = bytepollingwindows;
+            pWriteBuffer[8] = bytepollwindows;
 
             
 
@@ -1216,16 +1216,16 @@ namespace BackEnd
             Byte bytepolls = (byte)(polling_speed % (256));
 
             Byte bytepolldurf = (byte)(polling_duration / (256) % (256));
-            Byte bytepollding = (byte)(polling_duration % (256));
+            Byte bytepolldurs = (byte)(polling_duration % (256));
 
             Byte bytepollwindowf = (byte)(polling_window / (256) % (256));
-            Byte bytepollingwindows = (byte)(polling_window % (256));
+            Byte bytepollwindows = (byte)(polling_window % (256));
             pWriteBuffer[3] = bytepollf;
             pWriteBuffer[4] = bytepolls;
             pWriteBuffer[5] = bytepolldurf;
-            pWriteBuffer[6] = bytepollding;
+            pWriteBuffer[6] = bytepolldurs;
             pWriteBuffer[7] = bytepollwindowf;
-            pWriteBuffer[8] = bytepollingwindows;
+            pWriteBuffer[8] = bytepollwindows;
             // This form is the 7-byte form plus a streaming flag in byte 9, which is why the
             // length is 8.
             pWriteBuffer[9] = (byte)enstreaming;
@@ -1370,7 +1370,7 @@ namespace BackEnd
 
             // 0xD5 is written as a raw op-code instead of a FUNCTION_IDS member.
             pWriteBuffer[0] = 0xD5;
-            pWriteBuffer[1] = (byte)0x01;
+            pWriteBuffer[1] = 0x01;
             pWriteBuffer[2] = (byte)channel;
 
             return SendReceive(pWriteBuffer);
@@ -1405,7 +1405,7 @@ namespace BackEnd
 
             pWriteBuffer[0] = (byte)FUNCTION_IDS.FUNCID_ExtraDAC;
 
-            pWriteBuffer[1] = (byte)0x01;
+            pWriteBuffer[1] = 0x01;
             pWriteBuffer[2] = (byte)channel;
             return SendReceive(pWriteBuffer);
         }
@@ -1417,7 +1417,7 @@ namespace BackEnd
             Byte[] pReadBuffer = new Byte[36];
 
             pWriteBuffer[0] = (byte)FUNCTION_IDS.FUNCID_ExtraWRADC;
-            pWriteBuffer[1] = (byte)0x01;
+            pWriteBuffer[1] = 0x01;
             pWriteBuffer[2] = (byte)channel;
 
             pReadBuffer = SendReceive(pWriteBuffer);
