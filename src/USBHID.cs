@@ -78,7 +78,7 @@ namespace BackEnd
             Instance.USBListenThread.Start();
 
             // Task that monitors incoming packets.
-            var task = Task.Factory.StartNew(() => USBListen(read_queue));
+            Task.Factory.StartNew(() => USBListen(read_queue));
         }
 
         /// <summary>
